@@ -4,11 +4,6 @@ using TaleWorlds.TwoDimension;
 
 namespace MiniMap.Widgets
 {
-    public enum MarkState
-    {
-        Alive,
-        Die
-    }
     /// <summary>
     /// A map mark. The player's mark is enlarged and drawn last. A dead mark switches sprite and
     /// moves behind the others.

@@ -1,0 +1,191 @@
+// A plain stand-in for the game engine (TaleWorlds.Engine.Screens, .Engine.GauntletUI, .GauntletUI,
+// .GauntletUI.Data, .TwoDimension): screens, layers, widgets and sprites as plain data holders.
+using System.Collections.Generic;
+using System.Linq;
+using TaleWorlds.Engine.GauntletUI;
+using TaleWorlds.GauntletUI;
+using TaleWorlds.GauntletUI.Data;
+using TaleWorlds.Library;
+using TaleWorlds.TwoDimension;
+
+namespace TaleWorlds.Engine.Screens
+{
+    public abstract class ScreenLayer { }
+
+    public abstract class ScreenBase
+    {
+        public List<ScreenLayer> Layers { get; } = new List<ScreenLayer>();
+        public void AddLayer(ScreenLayer layer) => Layers.Add(layer);
+    }
+
+    public static class ScreenManager
+    {
+        private static readonly Stack<ScreenBase> Screens = new Stack<ScreenBase>();
+        public static ScreenBase TopScreen => Screens.Count > 0 ? Screens.Peek() : null;
+        public static void PushScreen(ScreenBase screen) => Screens.Push(screen);
+        public static void PopScreen() => Screens.Pop();
+    }
+}
+
+namespace TaleWorlds.Engine.GauntletUI
+{
+    public class GauntletLayer : Engine.Screens.ScreenLayer
+    {
+        public UIContext UIContext { get; } = new UIContext();
+        public List<GauntletMovie> Movies { get; } = new List<GauntletMovie>();
+        public GauntletLayer(int localOrder, string categoryId = "GauntletLayer") { }
+
+        public GauntletMovie LoadMovie(string movieName, ViewModel dataSource)
+        {
+            var movie = new GauntletMovie(movieName, new Widget(UIContext));
+            Movies.Add(movie);
+            return movie;
+        }
+    }
+
+    public static class UIResourceManager
+    {
+        public static SpriteData SpriteData { get; } = new SpriteData();
+        public static ResourceContext ResourceContext { get; } = new ResourceContext();
+        public static ResourceDepot UIResourceDepot { get; } = new ResourceDepot();
+    }
+
+    public class EngineTexture
+    {
+        public Engine.Texture Texture { get; }
+        public EngineTexture(Engine.Texture texture) { Texture = texture; }
+    }
+}
+
+namespace TaleWorlds.GauntletUI.Data
+{
+    public class GauntletMovie
+    {
+        public string MovieName { get; }
+        public Widget RootWidget { get; }
+        public GauntletMovie(string movieName, Widget rootWidget) { MovieName = movieName; RootWidget = rootWidget; }
+    }
+}
+
+namespace TaleWorlds.GauntletUI
+{
+    public class UIContext { }
+    public class Brush { public float GlobalAlphaFactor { get; set; } = 1; }
+    public enum HorizontalAlignment { Left, Center, Right }
+    public enum VerticalAlignment { Top, Center, Bottom }
+
+    public class Widget
+    {
+        private readonly List<Widget> _children = new List<Widget>();
+        public Widget(UIContext context) { Context = context; }
+        public UIContext Context { get; }
+        public float SuggestedWidth { get; set; }
+        public float SuggestedHeight { get; set; }
+        public float PositionXOffset { get; set; }
+        public float PositionYOffset { get; set; }
+        public Color Color { get; set; } = new Color(1, 1, 1);
+        public bool IsVisible { get; set; } = true;
+        public Sprite Sprite { get; set; }
+        public Brush Brush { get; } = new Brush();
+        public HorizontalAlignment HorizontalAlignment { get; set; }
+        public VerticalAlignment VerticalAlignment { get; set; }
+        public Widget ParentWidget { get; private set; }
+        public IReadOnlyList<Widget> Children => _children;
+        public int ChildCount => _children.Count;
+
+        public void AddChild(Widget child)
+        {
+            child.ParentWidget = this;
+            _children.Add(child);
+        }
+
+        public void RemoveChild(Widget child)
+        {
+            _children.Remove(child);
+            child.ParentWidget = null;
+        }
+
+        public int GetSiblingIndex() => ParentWidget._children.IndexOf(this);
+
+        public void SetSiblingIndex(int index)
+        {
+            ParentWidget._children.Remove(this);
+            ParentWidget._children.Insert(index, this);
+        }
+
+        protected virtual void OnLateUpdate(float dt) { }
+
+        internal void LateUpdate(float dt)
+        {
+            OnLateUpdate(dt);
+            foreach (var child in _children.ToArray())
+                child.LateUpdate(dt);
+        }
+    }
+}
+
+namespace TaleWorlds.TwoDimension
+{
+    public class ResourceContext { }
+
+    public class Texture
+    {
+        public EngineTexture PlatformTexture { get; }
+        public Texture(EngineTexture platformTexture) { PlatformTexture = platformTexture; }
+    }
+
+    public abstract class Sprite
+    {
+        public string Name { get; }
+        protected Sprite(string name) { Name = name; }
+    }
+
+    public class SpriteGeneric : Sprite
+    {
+        public SpritePart SpritePart { get; }
+        public SpriteGeneric(string name, SpritePart spritePart) : base(name) { SpritePart = spritePart; }
+    }
+
+    public class SpritePart
+    {
+        public string Name { get; }
+        public SpriteCategory Category { get; }
+        public int Width { get; }
+        public int Height { get; }
+        public int SheetID { get; set; }
+        public int SheetX { get; set; }
+        public int SheetY { get; set; }
+        public SpritePart(string name, SpriteCategory category, int width, int height)
+        {
+            Name = name; Category = category; Width = width; Height = height;
+        }
+        /// <summary>The engine works out the part's texture coordinates here; the stand-in draws nothing.</summary>
+        public void UpdateInitValues() { }
+    }
+
+    public class SpriteCategory
+    {
+        public string Name { get; }
+        public SpriteData SpriteData { get; }
+        public int SpriteSheetCount { get; }
+        public Vec2i[] SheetSizes { get; set; }
+        public List<Texture> SpriteSheets { get; } = new List<Texture>();
+        public SpriteCategory(string name, SpriteData spriteData, int spriteSheetCount)
+        {
+            Name = name; SpriteData = spriteData; SpriteSheetCount = spriteSheetCount;
+        }
+
+        /// <summary>One sheet entry a sheet, its picture not loaded.</summary>
+        public void Load(ResourceContext resourceContext, ResourceDepot resourceDepot)
+        {
+            SpriteSheets.Clear();
+            SpriteSheets.AddRange(Enumerable.Range(0, SpriteSheetCount).Select(_ => new Texture(null)));
+        }
+    }
+
+    public class SpriteData
+    {
+        public Dictionary<string, SpriteCategory> SpriteCategories { get; } = new Dictionary<string, SpriteCategory>();
+        public Dictionary<string, Sprite> SpriteNames { get; } = new Dictionary<string, Sprite>();
+    }
+}

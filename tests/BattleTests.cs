@@ -2,6 +2,9 @@ using System.Linq;
 using MiniMap.View;
 using MiniMap.Widgets;
 using TaleWorlds.Core;
+using TaleWorlds.Engine.GauntletUI;
+using TaleWorlds.Engine.Screens;
+using TaleWorlds.GauntletUI;
 using TaleWorlds.InputSystem;
 using TaleWorlds.Library;
 using TaleWorlds.MountAndBlade;
@@ -25,8 +28,11 @@ namespace MiniMap.Tests
         {
             Input.PressedKeys.UnionWith(keys);
             mission.Tick(0.016f);
+            ScreenManager.Update(0.016f);
             Input.PressedKeys.Clear();
         }
+
+        private static Widget Panel() => ((GauntletLayer)ScreenManager.TopScreen.Layers.Single()).Movies.Single().RootWidget;
 
         [Fact]
         public void OnlyMissionsWithASceneAndACombatantsLogicGetTheMinimap()
@@ -80,6 +86,43 @@ namespace MiniMap.Tests
             Frame(mission);
             Assert.Same(mark, View(mission).AgentMarkList.Single());
             Assert.Equal((MarkState.Die, new Color(0.9f, 0.4f, 0.5f)), (mark.State, mark.GlobalColor));
+        }
+    
+        [Fact]
+        public void MapPanelIsSizedFromTheBoundariesAndFollowsLocationAndOpacity()
+        {
+            var mission = Host.StartMission();
+            mission.BuildAgent(Host.Human(_allies, player: true));
+            var panel = Assert.IsType<MiniMapWidget>(Panel());
+            Frame(mission);
+            Assert.Equal((true, 440f, 210f, 420f), (panel.IsVisible, panel.SuggestedWidth, panel.SuggestedHeight, panel.Children[0].SuggestedWidth));
+            Assert.Equal((HorizontalAlignment.Left, VerticalAlignment.Top, 1f), (panel.HorizontalAlignment, panel.VerticalAlignment, panel.Brush.GlobalAlphaFactor));
+
+            MiniMapConfig.Instance = new MiniMapConfig { MapLocation = 1, MapOpactiy = 0.5f };
+            Frame(mission);
+            Assert.Equal((HorizontalAlignment.Right, VerticalAlignment.Top, 0.5f), (panel.HorizontalAlignment, panel.VerticalAlignment, panel.Brush.GlobalAlphaFactor));
+            MiniMapConfig.Instance.MapLocation = 2;
+            Frame(mission, InputKey.M);
+            Assert.Equal((false, HorizontalAlignment.Left, VerticalAlignment.Bottom), (panel.IsVisible, panel.HorizontalAlignment, panel.VerticalAlignment));
+        }
+
+        [Fact]
+        public void PlayersMarkIsLargerAndLastAndADeadMarkShowsItsDieSpriteFirst()
+        {
+            var mission = Host.StartMission();
+            mission.BuildAgent(Host.Human(_allies, player: true));
+            mission.BuildAgent(Host.Human(_enemies, 117.5f, 60));
+            var dying = mission.BuildAgent(Host.Human(_enemies));
+            Frame(mission);
+            var marks = Panel().Children[0].Children[0].Children.Cast<AgentMarkWidget>().ToArray();
+            Assert.Equal(new[] { 6f, 6f, 10f }, marks.Select(m => m.SuggestedWidth));
+            Assert.Equal((10f, true), (marks[2].SuggestedHeight, marks[2].IsUppermost));
+            Assert.Equal((-20f, 20f, new Color(1, 0f, 0, 1f), "AgentMark"), (marks[0].PositionXOffset, marks[0].PositionYOffset, marks[0].Color, marks[0].Sprite.Name));
+
+            dying.State = AgentState.Killed;
+            Frame(mission);
+            Assert.Same(marks[1], Panel().Children[0].Children[0].Children[0]);
+            Assert.Equal((MarkState.Die, "AgentMarkDie"), (marks[1].AgnetMarkState, marks[1].Sprite.Name));
         }
     }
 }

@@ -1,7 +1,15 @@
 // A plain stand-in for the game engine (TaleWorlds.Engine.Screens, .Engine.GauntletUI, .GauntletUI,
 // .GauntletUI.Data, .TwoDimension): screens, layers, widgets and sprites as plain data holders.
+using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
 using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.GauntletUI;
 using TaleWorlds.GauntletUI.Data;
@@ -24,6 +32,14 @@ namespace TaleWorlds.Engine.Screens
         public static ScreenBase TopScreen => Screens.Count > 0 ? Screens.Peek() : null;
         public static void PushScreen(ScreenBase screen) => Screens.Push(screen);
         public static void PopScreen() => Screens.Pop();
+
+        /// <summary>One frame of the screen: every widget of the top screen's layers gets its late update.</summary>
+        public static void Update(float dt)
+        {
+            foreach (var layer in TopScreen?.Layers.OfType<GauntletLayer>() ?? Enumerable.Empty<GauntletLayer>())
+                foreach (var movie in layer.Movies)
+                    movie.RootWidget.LateUpdate(dt);
+        }
     }
 }
 
@@ -35,9 +51,13 @@ namespace TaleWorlds.Engine.GauntletUI
         public List<GauntletMovie> Movies { get; } = new List<GauntletMovie>();
         public GauntletLayer(int localOrder, string categoryId = "GauntletLayer") { }
 
+        /// <summary>Builds the widgets of Modules/*/GUI/Prefabs/movieName.xml, bound to dataSource.</summary>
         public GauntletMovie LoadMovie(string movieName, ViewModel dataSource)
         {
-            var movie = new GauntletMovie(movieName, new Widget(UIContext));
+            var file = Directory.GetDirectories(BasePath.Name + "Modules")
+                .Select(module => module + "/GUI/Prefabs/" + movieName + ".xml").First(File.Exists);
+            var root = XDocument.Load(file).Root.Element("Window").Elements().Single();
+            var movie = new GauntletMovie(movieName, MovieBuilder.Build(root, dataSource, UIContext));
             Movies.Add(movie);
             return movie;
         }
@@ -64,6 +84,82 @@ namespace TaleWorlds.GauntletUI.Data
         public string MovieName { get; }
         public Widget RootWidget { get; }
         public GauntletMovie(string movieName, Widget rootWidget) { MovieName = movieName; RootWidget = rootWidget; }
+    }
+
+    /// <summary>
+    /// One widget an element; an attribute sets the widget's property of that name, "@Name" binds it
+    /// to the data source's property Name, and DataSource="{List}" with an ItemTemplate gives one
+    /// item widget an element of the list.
+    /// </summary>
+    internal static class MovieBuilder
+    {
+        public static Widget Build(XElement element, object dataSource, UIContext context)
+        {
+            var widget = (Widget)Activator.CreateInstance(WidgetType(element.Name.LocalName), context);
+            foreach (var attribute in element.Attributes().Where(a => a.Name != "DataSource"))
+                Set(widget, attribute.Name.LocalName, attribute.Value, dataSource);
+            foreach (var child in element.Element("Children")?.Elements() ?? Enumerable.Empty<XElement>())
+                widget.AddChild(Build(child, dataSource, context));
+            var template = element.Element("ItemTemplate")?.Elements().Single();
+            if (template != null)
+            {
+                var list = (IList)Property(dataSource, element.Attribute("DataSource").Value.Trim('{', '}')).GetValue(dataSource);
+                var items = new Dictionary<object, Widget>();
+                void Add(object item) => widget.AddChild(items[item] = Build(template, item, context));
+                foreach (var item in list)
+                    Add(item);
+                ((INotifyCollectionChanged)list).CollectionChanged += (sender, e) =>
+                {
+                    foreach (var item in e.OldItems ?? new object[0])
+                    {
+                        widget.RemoveChild(items[item]);
+                        items.Remove(item);
+                    }
+                    foreach (var item in e.NewItems ?? new object[0])
+                        Add(item);
+                };
+            }
+            return widget;
+        }
+
+        private static Type WidgetType(string name)
+        {
+            var engine = typeof(Widget).Assembly;
+            return AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a == engine || a.GetReferencedAssemblies().Any(r => r.Name == engine.GetName().Name))
+                .SelectMany(a => a.GetTypes())
+                .First(t => t.Name == name && typeof(Widget).IsAssignableFrom(t));
+        }
+
+        private static PropertyInfo Property(object target, string name) =>
+            target.GetType().GetProperty(name) ?? throw new ArgumentException(target.GetType().Name + " has no property " + name);
+
+        private static void Set(Widget widget, string name, string value, object dataSource)
+        {
+            var property = Property(widget, name);
+            if (!value.StartsWith("@"))
+            {
+                property.SetValue(widget, Parse(value, property.PropertyType));
+                return;
+            }
+            var source = Property(dataSource, value.Substring(1));
+            property.SetValue(widget, source.GetValue(dataSource));
+            ((INotifyPropertyChanged)dataSource).PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == source.Name)
+                    property.SetValue(widget, source.GetValue(dataSource));
+            };
+        }
+
+        private static object Parse(string value, Type type)
+        {
+            if (type == typeof(Sprite))
+            {
+                UIResourceManager.SpriteData.SpriteNames.TryGetValue(value, out var sprite);
+                return sprite;
+            }
+            return type.IsEnum ? Enum.Parse(type, value) : Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
     }
 }
 

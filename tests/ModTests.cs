@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using LPConfigView.OptionViews;
 using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.Engine.Screens;
@@ -118,6 +120,29 @@ namespace MiniMap.Tests
             Assert.Contains("OnMissionBehaviourInitialize", log);
             Assert.Contains("ERROR NullReferenceException:", log);
             Assert.Contains("Stack trace:", log);
+        }
+    }
+
+    public class ShowErrorTests
+    {
+        [Fact]
+        public void ShowErrorShowsTheMessageAndTheFullExceptionText()
+        {
+            var exception = new InvalidOperationException("outer", new Exception("inner"));
+            string title = null, text = null;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (sender, e) =>
+            {
+                timer.Stop();
+                var box = Application.OpenForms[0];
+                title = box.Text;
+                // Mono's message box keeps its text in this field.
+                text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                box.Close();
+            };
+            timer.Start();
+            MiniMapLogic.ShowError("Minimap failed", "MiniMap", exception);
+            Assert.Equal(("MiniMap", "Minimap failed\n\n" + exception.ToStringFull()), (title, text));
         }
     }
 }

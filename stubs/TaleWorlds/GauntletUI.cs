@@ -122,7 +122,17 @@ namespace TaleWorlds.GauntletUI.Data
             return widget;
         }
 
+        private static readonly Dictionary<string, Type> WidgetTypes = new Dictionary<string, Type>();
+
+        /// <summary>Found once a name: a mark's widget is built each time an agent is.</summary>
         private static Type WidgetType(string name)
+        {
+            if (!WidgetTypes.TryGetValue(name, out var type))
+                WidgetTypes[name] = type = FindWidgetType(name);
+            return type;
+        }
+
+        private static Type FindWidgetType(string name)
         {
             var engine = typeof(Widget).Assembly;
             return AppDomain.CurrentDomain.GetAssemblies()

@@ -113,64 +113,56 @@ namespace MiniMap
             ResourceDepotCopy resourceDepot = new ResourceDepotCopy(BasePath.Name);
             resourceDepot.AddLocation(spritepath);
             resourceDepot.CollectResources();
-            SpriteData spriteData2 = UIResourceManager.SpriteData;
-            int num = resourceDepot.UIlists.Count;
-            string[] AA1 = spritepath.Split('/');
-            string partName = AA1[AA1.Length - 1];
-            int count = 0;
+            SpriteData spriteData = UIResourceManager.SpriteData;
 
             foreach (var path in resourceDepot.UIlists)
             {
-                count++;
-                string[] AA2 = path.Split('/');
+                string[] pathParts = path.Split('/');
                 // For "Modules/MiniMap/GUI/GauntletUI/SpritePart/mark.png", sprite_name is
-                // "mark.png" and path2 is the folder with a trailing "/".
-                string sprite_name = AA2[AA2.Length - 1];
-                string path2 = "";
-                for (int i = 0; i < AA2.Length - 1; i++)
+                // "mark.png" and folderPath is the folder with a trailing "/".
+                string sprite_name = pathParts[pathParts.Length - 1];
+                string folderPath = "";
+                for (int i = 0; i < pathParts.Length - 1; i++)
                 {
-                    path2 = path2 + AA2[i] + "/";
+                    folderPath = folderPath + pathParts[i] + "/";
                 }
 
 
-                TaleWorlds.Engine.Texture texture = TaleWorlds.Engine.Texture.LoadTextureFromPath(sprite_name, path2);
-                string Width = texture.Width.ToString();
-                string Height = texture.Height.ToString();
-                string MemorySize = texture.MemorySize.ToString();
+                TaleWorlds.Engine.Texture texture = TaleWorlds.Engine.Texture.LoadTextureFromPath(sprite_name, folderPath);
 
                 string CategoryName = "";
                 // Images inside an "SPPerks" folder get "SPPerks\" in front of their name.
-                if (AA2[AA2.Length-2] == "SPPerks")
+                if (pathParts[pathParts.Length-2] == "SPPerks")
                 {
-                    CategoryName = CategoryName + AA2[AA2.Length - 2] + "\\";
+                    CategoryName = CategoryName + pathParts[pathParts.Length - 2] + "\\";
                 }
                 
                 // Everything before the last dot is joined without dots, so "mark.png" becomes
                 // "mark" and "a.b.png" becomes "ab".
-                string[] AA3 = sprite_name.Split('.');
-                for (int i = 0; i < AA3.Length-1; i++)
+                string[] nameParts = sprite_name.Split('.');
+                for (int i = 0; i < nameParts.Length-1; i++)
                 {
-                    CategoryName += AA3[i];
+                    CategoryName += nameParts[i];
                 }
    
-                SpriteCategory spriteCategory = new SpriteCategory(CategoryName, spriteData2, 1);
+                SpriteCategory spriteCategory = new SpriteCategory(CategoryName, spriteData, 1);
                 spriteCategory.SheetSizes = new Vec2i[1] { new Vec2i(texture.Width, texture.Height) };
-                spriteData2.SpriteCategories.Add(CategoryName, spriteCategory);
+                spriteData.SpriteCategories.Add(CategoryName, spriteCategory);
 
                 // The single sheet is numbered 1 and the part starts at (1,1). SheetID - 1 = 0
                 // below is the index of that sheet.
-                SpritePart spriteWePart = new SpritePart(CategoryName, spriteCategory, texture.Width, texture.Height);
-                spriteWePart.SheetID = 1;
-                spriteWePart.SheetX = 1;
-                spriteWePart.SheetY = 1;
-                spriteWePart.UpdateInitValues();
+                SpritePart spritePart = new SpritePart(CategoryName, spriteCategory, texture.Width, texture.Height);
+                spritePart.SheetID = 1;
+                spritePart.SheetX = 1;
+                spritePart.SheetY = 1;
+                spritePart.UpdateInitValues();
 
-                SpriteGeneric spriteGeneric = new SpriteGeneric(CategoryName, spriteWePart);
-                spriteData2.SpriteNames.Add(spriteGeneric.Name, spriteGeneric);
+                SpriteGeneric spriteGeneric = new SpriteGeneric(CategoryName, spritePart);
+                spriteData.SpriteNames.Add(spriteGeneric.Name, spriteGeneric);
 
                 spriteCategory.Load(UIResourceManager.ResourceContext, UIResourceManager.UIResourceDepot);
                 // After Load, the sheet is replaced with the engine texture loaded from the file.
-                spriteData2.SpriteCategories[CategoryName].SpriteSheets[spriteWePart.SheetID - 1] = new TaleWorlds.TwoDimension.Texture(new EngineTexture(texture));
+                spriteData.SpriteCategories[CategoryName].SpriteSheets[spritePart.SheetID - 1] = new TaleWorlds.TwoDimension.Texture(new EngineTexture(texture));
 
             }
         }

@@ -145,7 +145,6 @@ namespace TaleWorlds.Engine
         public string Name { get; private set; }
         public int Width { get; private set; }
         public int Height { get; private set; }
-        public int MemorySize => Width * Height * 4;
 
         /// <summary>Reads the width and height from the PNG header of folder + fileName.</summary>
         public static Texture LoadTextureFromPath(string fileName, string folder)

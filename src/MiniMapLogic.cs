@@ -3,7 +3,6 @@ using System;
 using TaleWorlds.Core;
 using TaleWorlds.Engine.GauntletUI;
 using TaleWorlds.Engine.Screens;
-using TaleWorlds.GauntletUI.Data;
 using TaleWorlds.InputSystem;
 using TaleWorlds.MountAndBlade;
 using TaleWorlds.MountAndBlade.View.Screen;
@@ -54,7 +53,7 @@ namespace MiniMap
             // The field must be set before LoadMovie reads MiniMapView. Otherwise the getter would
             // call CreateUI again.
             miniMapView = new MiniMapView(Mission);
-            GauntletMovie MiniMapmovie = gauntletLayer.LoadMovie("MiniMapView", MiniMapView);
+            gauntletLayer.LoadMovie("MiniMapView", MiniMapView);
             MiniMapView.IsEnabled = true;
 
             LPLog.Instance.LogInfo("创建视图UI结束");

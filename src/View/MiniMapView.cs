@@ -265,8 +265,7 @@ namespace MiniMap.View
         {
             // Offset from the map centre in screen units, e.g. a point 10 right of centre at
             // scaling 2 gives x 20.
-            Vec2 res = (pos - centerPos.AsVec2) * Scaling;
-            return res;
+            return (pos - centerPos.AsVec2) * Scaling;
         }
 
     }
